@@ -43,6 +43,8 @@ namespace ComponenteBroker
             factory.VirtualHost = "/";
             connection = factory.CreateConnection();
             channel = connection.CreateModel();
+            // The changes are published with an empty routing key: "logs" fans them out.
+            channel.ExchangeDeclare("logs", ExchangeType.Fanout);
 
             Console.WriteLine();
 
