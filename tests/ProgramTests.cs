@@ -241,5 +241,16 @@ insert into dbo.vw_vehiculosXUsuario values ('AB1234', 'Camion 1', '111', 'Pelde
                 Console.SetOut(console);
             }
         }
+
+        [Fact]
+        public void LoadDatMysql_OpensTheOdbcSourceWamp()
+        {
+            var program = new Program();
+
+            program.loadDatMysql();
+
+            Assert.Equal(System.Data.ConnectionState.Open, program.cn.State);
+            program.cn.Close();
+        }
     }
 }
