@@ -92,8 +92,7 @@ BEGIN
     PERFORM pg_notify(TG_TABLE_NAME, json_build_object('op', TG_OP, 'new', NEW, 'old', OLD)::text);
     RETURN NULL;
 END $$ LANGUAGE plpgsql");
-            Execute(_listener, "DROP TRIGGER IF EXISTS " + _trigger + " ON " + _tableName);
-            Execute(_listener, "CREATE TRIGGER " + _trigger + " AFTER INSERT OR UPDATE OR DELETE ON " + _tableName +
+            Execute(_listener, "CREATE OR REPLACE TRIGGER " + _trigger + " AFTER INSERT OR UPDATE OR DELETE ON " + _tableName +
                 " FOR EACH ROW EXECUTE FUNCTION " + _trigger + "()");
             _stop = new CancellationTokenSource();
             _watch = Task.Run(() => Watch(received));
