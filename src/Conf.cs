@@ -5,7 +5,7 @@ namespace ComponenteBroker
     class Conf
     {
         /// <summary>
-        /// Holds a server name only; connection strings elsewhere are written inline.
+        /// Holds a server name only; the connection strings are read from App.config.
         /// </summary>
         public String serverSQL;
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -29,7 +30,7 @@ namespace ComponenteBroker
         public DataTable ejecutaConsulta()
         {
             DataTable dt = new DataTable();
-            String cnnstr = "Data Source=SRVRALVORIXK;Initial Catalog=ms03;Persist Security Info=True;User ID=sa;Password=<password>";
+            String cnnstr = ConfigurationManager.ConnectionStrings[_tagConn].ConnectionString;
 
             try
             {
@@ -49,7 +50,7 @@ namespace ComponenteBroker
         /// </summary>
         public void ejecutaTransaccion()
         {
-            String cnnstr = "Data Source=SRVRALVORIXK;Initial Catalog=ms03;Persist Security Info=True;User ID=sa;Password=<password>";
+            String cnnstr = ConfigurationManager.ConnectionStrings[_tagConn].ConnectionString;
             SqlConnection cnn = new SqlConnection(cnnstr);
             SqlCommand cmd = new SqlCommand(_sentenciaSQL, cnn);
             cmd.CommandType = CommandType.Text;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using RabbitMQ.Client;
 using System.Data.SqlClient;
+using System.Configuration;
 using System.Data.Odbc;
 using System.Data;
 using System.Data.Common;
@@ -32,7 +33,7 @@ namespace ComponenteBroker
 
         static IRedisClient csredis;
 
-        static string _con_ = @"Data Source=DEV-PC\SQLEXPRESS; Initial Catalog=ms03;Persist Security Info=True;User ID=sa;Password=<password>";
+        static string _con_ = ConfigurationManager.ConnectionStrings["conn2"].ConnectionString;
         static void Main(string[] args)
         {
 
@@ -84,7 +85,7 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
             }
 
 
-            string conn = @"Data Source=SRVRALVORIXK; Initial Catalog=ms03;Persist Security Info=True;User ID=sa;Password=<password>";
+            string conn = ConfigurationManager.ConnectionStrings["conn"].ConnectionString;
             csredis = new CSRedis.RedisClient("localhost");
             // The dependency only reports changes while it is started, so Stop runs before dispose
             // when the console gets a line.
@@ -107,7 +108,7 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
         public void loadDatMysql()
         {
             cn = new OdbcConnection();
-            cn.ConnectionString = "Dsn=wamp;Uid=root;Pwd=;";
+            cn.ConnectionString = ConfigurationManager.ConnectionStrings["wamp"].ConnectionString;
             cn.Open();
         }
         /// <summary>
