@@ -39,7 +39,7 @@ namespace ComponenteBroker
             }
             catch (SqlException Ex)
             {
-                throw new Exception(Ex.Message.ToString());
+                throw new Exception(Ex.Message);
             }
             return dt;
 
@@ -62,7 +62,7 @@ namespace ComponenteBroker
             }
             catch (SqlException Ex)
             {
-                throw (new Exception(Ex.Message.ToString()));
+                throw (new Exception(Ex.Message));
             }
             finally
             {

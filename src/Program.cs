@@ -166,20 +166,19 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
             else
                 Console.WriteLine("Null");
 
-            GPS_Last gpsLast = e.Entity;
             // Se guarda solo si es un evento y si la Patente del IMEI del vehiculo coincide con la patente enviada desde MS03
             if (listaVU.ContainsKey(dat.sn_imei_id))
             {
                 // This list must match the ids handled by parseEvent, or the pass-through branch
                 // there would start producing codes.
-                if (gpsLast.alarm_id == 1 ||
-                    gpsLast.alarm_id == 3 ||
-                    gpsLast.alarm_id == 41 ||
-                    gpsLast.alarm_id == 19 ||
-                    gpsLast.alarm_id == 32 ||
-                    gpsLast.alarm_id == 33 ||
-                    gpsLast.alarm_id == 42 ||
-                    gpsLast.alarm_id == 11)
+                if (dat.alarm_id == 1 ||
+                    dat.alarm_id == 3 ||
+                    dat.alarm_id == 41 ||
+                    dat.alarm_id == 19 ||
+                    dat.alarm_id == 32 ||
+                    dat.alarm_id == 33 ||
+                    dat.alarm_id == 42 ||
+                    dat.alarm_id == 11)
                 {
                     Console.WriteLine("Entro: ");
                     // Se busca el vehiculo y se convierte el Evento a JSON, formato de solicitud de servicio de la API
@@ -193,7 +192,6 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
                     ter.lon = dat.longitude;
                     // Convert.ToInt32 rounds a nullable speed to the nearest integer, and a null
                     // speed becomes 0, so 42.5 becomes 42 and 43.5 becomes 44.
-                    var t1 = Convert.ToInt32(dat.speed);
                     ter.speed = Convert.ToInt32(dat.speed);
                     string addres1 = csredis.Get("addres:" + ter.lat + "," + ter.lon);
                     Console.WriteLine("--->" + addres1 + "<---");
@@ -225,12 +223,10 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
         /// </summary>
         private static void Changed(object sender, RecordChangedEventArgs<GPS_Last> e)
         {
-            GPS_Last dat = e.Entity;
             Console.WriteLine("DML operation: " + e.ChangeType);
 
             string t = JsonConvert.SerializeObject(e.Entity);
             Console.WriteLine(t);
-            GPS_Last gps = e.Entity;
 
 
         }
@@ -241,9 +237,8 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
         /// </summary>
         private static void Error(object sender, TableDependency.EventArgs.ErrorEventArgs e)
         {
-            Exception ex = e.Error;
             Console.WriteLine("Error " + e.Error.Message);
-            throw ex;
+            throw e.Error;
         }
     }
 
