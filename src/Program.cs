@@ -69,11 +69,11 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
             DataTable dt = dal.ejecutaConsulta();
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                vw_vehiculosXUsuario chh = new vw_vehiculosXUsuario();
-                chh.plate = dt.Rows[i][0].ToString();
-                chh.alias = dt.Rows[i][1].ToString();
-                chh.sn_imei_id = dt.Rows[i][2].ToString();
-                chh.user_account = dt.Rows[i][3].ToString();
+                vw_vehiculosXUsuario vehiculosXUsuario = new vw_vehiculosXUsuario();
+                vehiculosXUsuario.plate = dt.Rows[i][0].ToString();
+                vehiculosXUsuario.alias = dt.Rows[i][1].ToString();
+                vehiculosXUsuario.sn_imei_id = dt.Rows[i][2].ToString();
+                vehiculosXUsuario.user_account = dt.Rows[i][3].ToString();
                 Console.WriteLine(dt.Rows[i][0].ToString());
                 Console.WriteLine(dt.Rows[i][1].ToString());
                 Console.WriteLine(dt.Rows[i][2].ToString());
@@ -81,7 +81,7 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
                 // Several users can list the same device, so only the first row per sn_imei_id is
                 // kept and later duplicates are dropped silently.
                 if (!listaVU.ContainsKey(dt.Rows[i][2].ToString()))
-                    listaVU.Add(dt.Rows[i][2].ToString(), chh);
+                    listaVU.Add(dt.Rows[i][2].ToString(), vehiculosXUsuario);
             }
 
 
@@ -151,9 +151,9 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
             Console.WriteLine("Plate: ");
             Console.WriteLine("Alias: ");
 
-            string t = JsonConvert.SerializeObject(e.Entity);
-            Console.WriteLine(t);
-            var body = Encoding.UTF8.GetBytes(t);
+            string json = JsonConvert.SerializeObject(e.Entity);
+            Console.WriteLine(json);
+            var body = Encoding.UTF8.GetBytes(json);
             if (channel != null)
             {
                 // An empty routing key is passed with the full entity serialized as JSON in UTF-8.
@@ -193,22 +193,22 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
                     // Convert.ToInt32 rounds a nullable speed to the nearest integer, and a null
                     // speed becomes 0, so 42.5 becomes 42 and 43.5 becomes 44.
                     ter.speed = Convert.ToInt32(dat.speed);
-                    string addres1 = csredis.Get("addres:" + ter.lat + "," + ter.lon);
-                    Console.WriteLine("--->" + addres1 + "<---");
+                    string address = csredis.Get("addres:" + ter.lat + "," + ter.lon);
+                    Console.WriteLine("--->" + address + "<---");
                     Console.WriteLine("--- La ---> " + ter.lat);
                     Console.WriteLine("--- Lo ---> " + ter.lon);
                     ter.address = "";
                     ter.plate = vehiculosXUsuario.plate;
                     ter.alias = vehiculosXUsuario.alias;
 
-                    string t1t = JsonConvert.SerializeObject(ter);
-                    Console.WriteLine(t1t);
+                    string jsonTer = JsonConvert.SerializeObject(ter);
+                    Console.WriteLine(jsonTer);
                     // Each device list and plate list keeps only the three newest events: LPush
                     // puts the newest at index 0, and LTrim 0..2 drops the rest.
-                    csredis.LPush("List" + dat.sn_imei_id, t1t);
+                    csredis.LPush("List" + dat.sn_imei_id, jsonTer);
                     csredis.LTrim("List" + dat.sn_imei_id, 0, 2);
                     // All devices sharing one plate write into the same plate list.
-                    csredis.LPush("Plate" + ter.plate, t1t);
+                    csredis.LPush("Plate" + ter.plate, jsonTer);
                     csredis.LTrim("Plate" + ter.plate, 0, 2);
 
                     Console.WriteLine();
@@ -225,8 +225,8 @@ select plate, alias, sn_imei_id, user_account from ms03.[dbo].[vw_vehiculosXUsua
         {
             Console.WriteLine("DML operation: " + e.ChangeType);
 
-            string t = JsonConvert.SerializeObject(e.Entity);
-            Console.WriteLine(t);
+            string json = JsonConvert.SerializeObject(e.Entity);
+            Console.WriteLine(json);
 
 
         }
