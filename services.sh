@@ -14,6 +14,8 @@ if [ -n "$missing" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
 
+# /run outlives a restored machine here: drop PostgreSQL's socket lock when no server holds it.
+pgrep -x postgres >/dev/null || rm -f /var/run/postgresql/.s.PGSQL.*.lock
 for s in postgresql redis-server rabbitmq-server mariadb; do
     service $s start
 done
